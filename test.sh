@@ -1,0 +1,13 @@
+#!/usr/bin/env bash
+# Builds every project and runs the tests under Mono, in a virtual display when there is none.
+set -uo pipefail
+cd "$(dirname "$0")"
+dotnet build Cyrarel.slnx -v q -nologo || exit 1
+runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+xvfb=(); [ -n "${DISPLAY:-}" ] || xvfb=(xvfb-run -a)
+"${xvfb[@]}" mono "$runner" tests/bin/Debug/net48/Cyrarel.Tests.dll -noshadow | tee /tmp/cyrarel-tests.log
+rc=${PIPESTATUS[0]}
+# The runner's summary, as one plain closing line.
+sed -n 's/.*Total: \([0-9]*\), Errors: \([0-9]*\), Failed: \([0-9]*\), Skipped: \([0-9]*\).*/\1 \2 \3 \4/p' /tmp/cyrarel-tests.log |
+  awk '{ print "tests: " $1 - $2 - $3 - $4 " passed, " $2 + $3 " failed, " $4 " skipped" }'
+exit $rc
