@@ -4,6 +4,7 @@ set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build Cyrarel.slnx -v q -nologo || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
+export PATH="$PWD/stubs:$PATH"
 xvfb=(); [ -n "${DISPLAY:-}" ] || xvfb=(xvfb-run -a)
 "${xvfb[@]}" mono "$runner" tests/bin/Debug/net48/Cyrarel.Tests.dll -noshadow | tee /tmp/cyrarel-tests.log
 rc=${PIPESTATUS[0]}

@@ -35,7 +35,7 @@ namespace Cyrarel.Diagnostics
             }
         }
 
-        private static string[] testIPs = new string[] { "1.1.1.1", "202.168.64.10", "121.98.0.1", "8.8.8.8" };
+        private static string[] testIPs = System.Configuration.ConfigurationManager.AppSettings["OnlineTestIPs"].Split(',');
 
         public static bool IsOnline()
         {

@@ -15,7 +15,7 @@ namespace Cyrarel.Pages
         public FatalErrorPage(View view, string title) : base(title)
         {
             message = AddText("", 50, 120);
-            details = Add(new TextBox { Name = "details", Multiline = true, ReadOnly = true, ScrollBars = ScrollBars.Both }, 175, 140);
+            details = Add(new TextBox { Name = "details", Multiline = true, ReadOnly = true, WordWrap = false, ScrollBars = ScrollBars.Both }, 175, 140);
         }
 
         public bool CanProceed => false;

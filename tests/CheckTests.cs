@@ -1,0 +1,115 @@
+using System;
+using System.ComponentModel;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using Cyrarel.Background;
+using Cyrarel.Diagnostics;
+using Cyrarel.MVC;
+using Xunit;
+
+namespace Cyrarel.Tests
+{
+    /// <summary>
+    /// The checks before the full test, through the Windows shell stand-in on PATH.
+    /// </summary>
+    public class CheckTests
+    {
+        internal static string Heading(View view) => view.Controls.Find("heading", true).Single().Text;
+
+        /// <summary>
+        /// Runs a page's worker and pumps the window's messages until another page is shown.
+        /// </summary>
+        internal static string RunWorker(View view, BackgroundWorker worker)
+        {
+            var heading = Heading(view);
+            worker.RunWorkerAsync();
+            for (var deadline = DateTime.Now.AddMinutes(2); Heading(view) == heading && DateTime.Now < deadline; Thread.Sleep(20))
+                Application.DoEvents();
+            return Heading(view);
+        }
+
+        [Fact]
+        public void PingAndTracerouteToThisMachineSucceed()
+        {
+            var ping = NetworkTest.Ping("127.0.0.1", 2);
+            Assert.Equal("127.0.0.1", ping.Destination);
+            Assert.Equal(2, ping.NumberOfSuccessfulPings);
+            Assert.False(ping.Failed);
+
+            var trace = NetworkTest.Traceroute("localhost", 5);
+            Assert.Equal("127.0.0.1", trace.Destination);
+            Assert.False(trace.Failed);
+            Assert.Equal("127.0.0.1", trace.Hops.Last().HostIP);
+            Assert.Equal(3, trace.Hops[0].Latencies.Length);
+        }
+
+        [Fact]
+        public void NameThatDoesNotResolveFailsPingAndTraceroute()
+        {
+            var ping = NetworkTest.Ping("no-such-host.invalid");
+            Assert.True(ping.Failed);
+            Assert.Empty(ping.Pings);
+            Assert.Equal("Ping request could not find host no-such-host.invalid. Please check the name and try again.", ping.ErrorMessage);
+
+            var trace = NetworkTest.Traceroute("no-such-host.invalid");
+            Assert.True(trace.Failed);
+            Assert.Equal("Unable to resolve target system name no-such-host.invalid.", trace.ErrorMessage);
+        }
+
+        [Fact]
+        public void ConnectionCheckGoesOnWhenOnlineAndShowsOfflinePageOtherwise()
+        {
+            using (var view = new View())
+            {
+                view.Show();
+                var controller = new Controller(view);
+                Assert.Equal("Your details", RunWorker(view, new WiFiAndOncyraRel(controller)));
+
+                var testIPs = typeof(NetworkStatus).GetField("testIPs", BindingFlags.NonPublic | BindingFlags.Static);
+                var shipped = testIPs.GetValue(null);
+                testIPs.SetValue(null, new[] { "a.invalid", "b.invalid", "c.invalid", "d.invalid" });
+                try
+                {
+                    Assert.Equal("You are currently offline", RunWorker(view, new WiFiAndOncyraRel(controller)));
+                }
+                finally
+                {
+                    testIPs.SetValue(null, shipped);
+                }
+            }
+        }
+
+        [Fact]
+        public void BlacklistCheckListsRunningProgramAndClosesIt()
+        {
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            var program = Path.Combine(folder.FullName, "dropbox");
+            File.Copy("/bin/sleep", program);
+            var blacklisted = Process.Start(program, "60");
+            try
+            {
+                using (var view = new View())
+                {
+                    view.Show();
+                    var controller = new Controller(view);
+                    Assert.Equal("Programs are running that slow the test", RunWorker(view, new SystemInfoTest(controller)));
+                    var listed = ((ListView)view.Controls.Find("processes", true).Single()).Items.Cast<ListViewItem>().Single();
+                    Assert.Equal(new[] { "dropbox", "1" }, listed.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text));
+
+                    ((Button)view.Controls.Find("closePrograms", true).Single()).PerformClick();
+                    Assert.True(blacklisted.WaitForExit(5000));
+                    Assert.Equal("Your details", RunWorker(view, new SystemInfoTest(controller)));
+                }
+            }
+            finally
+            {
+                if (!blacklisted.HasExited) blacklisted.Kill();
+                folder.Delete(true);
+            }
+        }
+    }
+}
