@@ -1,11 +1,10 @@
 #!/usr/bin/env bash
 # Builds the wizard and starts it under Mono, in a virtual display when there is none, with the
-# Windows shell stand-in first on PATH and an iperf3 server on this machine.
+# stand-ins and services of services.sh.
 set -euo pipefail
 cd "$(dirname "$0")"
 dotnet build 002_Cyrarel/Cyrarel.csproj -v q -nologo
-export PATH="$PWD/stubs:$PATH"
-pgrep -f "iperf3 -s -p 5001" >/dev/null || iperf3 -s -p 5001 -D
+. ./services.sh
 cd 002_Cyrarel/bin/Debug/net48
 # The program runs iperf3.exe from the folder it is started in.
 ln -sf "$(command -v iperf3)" iperf3.exe

@@ -1,10 +1,11 @@
 #!/usr/bin/env bash
-# Builds every project and runs the tests under Mono, in a virtual display when there is none.
+# Builds every project and runs the tests under Mono, in a virtual display when there is none,
+# with the stand-ins and services of services.sh.
 set -uo pipefail
 cd "$(dirname "$0")"
 dotnet build Cyrarel.slnx -v q -nologo || exit 1
 runner="${NUGET_PACKAGES:-$HOME/.nuget/packages}/xunit.runner.console/2.9.3/tools/net48/xunit.console.exe"
-export PATH="$PWD/stubs:$PATH"
+. ./services.sh
 xvfb=(); [ -n "${DISPLAY:-}" ] || xvfb=(xvfb-run -a)
 "${xvfb[@]}" mono "$runner" tests/bin/Debug/net48/Cyrarel.Tests.dll -noshadow | tee /tmp/cyrarel-tests.log
 rc=${PIPESTATUS[0]}

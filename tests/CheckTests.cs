@@ -39,6 +39,9 @@ namespace Cyrarel.Tests
             Assert.Equal("127.0.0.1", ping.Destination);
             Assert.Equal(2, ping.NumberOfSuccessfulPings);
             Assert.False(ping.Failed);
+            // Loopback answers in under a millisecond, kept as a "<1" marker.
+            Assert.Equal("<1 ms", ping.Pings[0].FormattedLatency);
+            Assert.Equal(1, ping.AverageLatency);
 
             var trace = NetworkTest.Traceroute("localhost", 5);
             Assert.Equal("127.0.0.1", trace.Destination);

@@ -18,16 +18,17 @@ namespace Cyrarel.Tests
         [Fact]
         public void DetailsPageKeepsNextDisabledUntilTicketNumberAndEmailAreFilled()
         {
+            // As at the program's start, before anything is entered.
+            Model.TicketNumber = Model.ContactEmail = null;
             using (var view = new View())
             {
                 view.Show();
                 var next = Find<Button>(view, "next");
                 next.PerformClick();
+                Assert.False(next.Enabled);
 
                 var ticketNumber = Find<TextBox>(view, "ticketNumber");
                 var contactEmail = Find<TextBox>(view, "contactEmail");
-                ticketNumber.Text = contactEmail.Text = "";
-                Assert.False(next.Enabled);
 
                 ticketNumber.Text = "T-100";
                 Assert.False(next.Enabled);

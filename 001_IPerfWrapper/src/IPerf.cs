@@ -149,6 +149,7 @@ namespace IPerfWrapper
         var processInfo = new ProcessStartInfo(applicationPath, command)
         {
           RedirectStandardOutput = true,
+          RedirectStandardError = true,
           UseShellExecute = false,
           CreateNoWindow = true
         };
@@ -159,9 +160,12 @@ namespace IPerfWrapper
         };
 
         process.Start();
-        // Reading to the end blocks until the tool closes its output. Any failure to start returns
-        // an empty string, which ParseResults reports as unsuccessful.
-        return process.StandardOutput.ReadToEnd();
+        // Reading to the end blocks until the tool closes its output. iperf3 writes its
+        // "iperf3: error - " line to standard error, so that is read too and added after the
+        // output. Any failure to start returns an empty string, which ParseResults reports as
+        // unsuccessful.
+        var error = process.StandardError.ReadToEndAsync();
+        return process.StandardOutput.ReadToEnd() + error.Result;
       }
       catch
       {
@@ -271,9 +275,10 @@ namespace IPerfWrapper
           break;
       }
 
-      // CPU load is read from the first local sender or receiver utilisation figure; output
-      // without one makes double.Parse throw.
-      var cpuUsage = double.Parse(Regex.Match(results, @"(?<=CPU Utilization: local/(sender|receiver) )((\d+\.)?\d+)").Value);
+      // CPU load is read from the first local sender or receiver utilisation figure; iperf3
+      // prints none in download (-R) mode, which leaves it null.
+      var cpuMatch = Regex.Match(results, @"(?<=CPU Utilization: local/(sender|receiver) )((\d+\.)?\d+)");
+      double? cpuUsage = cpuMatch.Success ? double.Parse(cpuMatch.Value) : (double?)null;
 
       return new IPerfResult(results, true, command, protocol, direction, server, bandwidths.ToArray(), cpuUsage, "");
     }

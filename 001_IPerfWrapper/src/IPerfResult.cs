@@ -21,11 +21,10 @@ namespace IPerfWrapper
     {
       get
       {
-        // Units are scaled by 1024, while parsing used 1000, so 1,000,000,000 bps is shown as
-        // 953.67 Mbps.
-        if (AverageBandwidth / Math.Pow(1024, 3) >= 1)  return Math.Round(AverageBandwidth / Math.Pow(1024, 3), 2) + " Gbps";
-        if (AverageBandwidth / Math.Pow(1024, 2) >= 1) return Math.Round(AverageBandwidth / Math.Pow(1024, 2), 2) + " Mbps";
-        if (AverageBandwidth / Math.Pow(1024, 1) >= 1) return Math.Round(AverageBandwidth / Math.Pow(1024, 1), 2) + " kbps";
+        // Units are scaled by 1000, as in parsing, so 1,000,000,000 bps is shown as 1 Gbps.
+        if (AverageBandwidth / Math.Pow(1000, 3) >= 1)  return Math.Round(AverageBandwidth / Math.Pow(1000, 3), 2) + " Gbps";
+        if (AverageBandwidth / Math.Pow(1000, 2) >= 1) return Math.Round(AverageBandwidth / Math.Pow(1000, 2), 2) + " Mbps";
+        if (AverageBandwidth / Math.Pow(1000, 1) >= 1) return Math.Round(AverageBandwidth / Math.Pow(1000, 1), 2) + " kbps";
         return AverageBandwidth + " bps";
       }
     }

@@ -8,9 +8,10 @@ namespace Cyrarel.Diagnostics
         {
             get
             {
-                // A failed ping shows its error text in place of a latency.
+                // A failed ping shows its error text in place of a latency. The negative marker
+                // turns back into "<", so -1 displays as "<1 ms", as Hop does.
                 if(this.Latency != null)
-                    return $"{this.Latency.ToString()} ms";
+                    return $"{this.Latency.ToString().Replace("-", "<")} ms";
                 return this.ErrorMessage;
             }
         }

@@ -24,8 +24,9 @@ namespace Cyrarel.Diagnostics
                 if (NumberOfSuccessfulPings == 0)
                     return float.PositiveInfinity;
 
-                // Latencies may be negative "<" markers, so the average can come out below zero.
-                float[] latencies = Pings.Where(x => x.Latency != null).Select(x => (float)x.Latency.Value).ToArray();
+                // Latencies may be negative "<" markers, so Abs turns them back into 1 before
+                // averaging, as Hop does.
+                float[] latencies = Pings.Where(x => x.Latency != null).Select(x => Math.Abs(x.Latency.Value)).ToArray();
                 return this.GetAverage(latencies);
             }
         }
