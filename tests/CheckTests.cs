@@ -18,7 +18,7 @@ namespace Cyrarel.Tests
     /// </summary>
     public class CheckTests
     {
-        internal static string Heading(View view) => view.Controls.Find("heading", true).Single().Text;
+        internal static string Heading(View view) => WizardTests.Find<Label>(view, "heading").Text;
 
         /// <summary>
         /// Runs a page's worker and pumps the window's messages until another page is shown.
@@ -100,10 +100,10 @@ namespace Cyrarel.Tests
                     view.Show();
                     var controller = new Controller(view);
                     Assert.Equal("Programs are running that slow the test", RunWorker(view, new SystemInfoTest(controller)));
-                    var listed = ((ListView)view.Controls.Find("processes", true).Single()).Items.Cast<ListViewItem>().Single();
+                    var listed = WizardTests.Find<ListView>(view, "processes").Items.Cast<ListViewItem>().Single();
                     Assert.Equal(new[] { "dropbox", "1" }, listed.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text));
 
-                    ((Button)view.Controls.Find("closePrograms", true).Single()).PerformClick();
+                    WizardTests.Find<Button>(view, "closePrograms").PerformClick();
                     Assert.True(blacklisted.WaitForExit(5000));
                     Assert.Equal("Your details", RunWorker(view, new SystemInfoTest(controller)));
                 }
