@@ -20,14 +20,16 @@ namespace Cyrarel.Tests
     {
         internal static string Heading(View view) => WizardTests.Find<Label>(view, "heading").Text;
 
+        internal static string RunWorker(View view, BackgroundWorker worker) => WaitForOtherPage(view, worker.RunWorkerAsync);
+
         /// <summary>
-        /// Runs a page's worker and pumps the window's messages until another page is shown.
+        /// Starts a step and pumps the window's messages until a page other than the one it shows is shown.
         /// </summary>
-        internal static string RunWorker(View view, BackgroundWorker worker)
+        internal static string WaitForOtherPage(View view, Action start)
         {
+            start();
             var heading = Heading(view);
-            worker.RunWorkerAsync();
-            for (var deadline = DateTime.Now.AddMinutes(2); Heading(view) == heading && DateTime.Now < deadline; Thread.Sleep(20))
+            for (var deadline = DateTime.Now.AddMinutes(4); Heading(view) == heading && DateTime.Now < deadline; Thread.Sleep(20))
                 Application.DoEvents();
             return Heading(view);
         }
@@ -48,6 +50,32 @@ namespace Cyrarel.Tests
             Assert.False(trace.Failed);
             Assert.Equal("127.0.0.1", trace.Hops.Last().HostIP);
             Assert.Equal(3, trace.Hops[0].Latencies.Length);
+        }
+
+        [Fact]
+        public void TracerouteReadsTimesOfAnyLengthAndHostNames()
+        {
+            // A shell that answers tracert with a route over a real line, put first on PATH.
+            var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
+            var cmd = Path.Combine(folder.FullName, "cmd");
+            File.WriteAllText(cmd, "#!/bin/sh\ncat <<'EOF'\nTracing route to example.net [93.184.216.34]\nover a maximum of 25 hops:\n\n" +
+                "  1    <1 ms    <1 ms    <1 ms  192.168.1.1\n  2    12 ms    11 ms    13 ms  core1.isp.example [203.0.113.1]\n" +
+                "  3    25 ms     *       27 ms  93.184.216.34\n\nTrace complete.\nEOF\n");
+            Process.Start("chmod", "+x " + cmd).WaitForExit();
+            var path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", folder.FullName + ":" + path);
+            try
+            {
+                var trace = NetworkTest.Traceroute("example.net");
+                Assert.Equal("93.184.216.34", trace.Destination);
+                Assert.Equal(new[] { "-1,-1,-1 192.168.1.1", "12,11,13 core1.isp.example [203.0.113.1]", "25,,27 93.184.216.34" },
+                    trace.Hops.Select(x => string.Join(",", x.Latencies) + " " + x.Host));
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+                folder.Delete(true);
+            }
         }
 
         [Fact]
@@ -90,7 +118,7 @@ namespace Cyrarel.Tests
         public void BlacklistCheckListsRunningProgramAndClosesIt()
         {
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
-            var program = Path.Combine(folder.FullName, "dropbox");
+            var program = Path.Combine(folder.FullName, "qbittorrent");
             File.Copy("/bin/sleep", program);
             var blacklisted = Process.Start(program, "60");
             try
@@ -101,7 +129,7 @@ namespace Cyrarel.Tests
                     var controller = new Controller(view);
                     Assert.Equal("Programs are running that slow the test", RunWorker(view, new SystemInfoTest(controller)));
                     var listed = WizardTests.Find<ListView>(view, "processes").Items.Cast<ListViewItem>().Single();
-                    Assert.Equal(new[] { "dropbox", "1" }, listed.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text));
+                    Assert.Equal(new[] { "qbittorrent", "1" }, listed.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(x => x.Text));
 
                     WizardTests.Find<Button>(view, "closePrograms").PerformClick();
                     Assert.True(blacklisted.WaitForExit(5000));

@@ -1,7 +1,12 @@
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using Cyrarel;
+using Cyrarel.Diagnostics;
+using Cyrarel.Machine;
 using Cyrarel.MVC;
+using Cyrarel.Plans;
+using Cyrarel.Servers;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -41,6 +46,64 @@ namespace Cyrarel.Tests
 
                 Find<Button>(view, "back").PerformClick();
                 Assert.Empty(view.Controls.Find("ticketNumber", true));
+            }
+        }
+
+        [Fact]
+        public void FullTestMeasuresChosenServerAndReplacesEarlierResults()
+        {
+            Model.Plan = BroadbandPlans.Plans.First(x => x.DownloadBandwidth != null);
+            Model.TestingServer = IperfServers.AllServers[0];
+            Model.CustomServers = new[] { "localhost" };
+            Model.IncludePathping = false;
+            Model.AutoTuningLevel = "normal";
+            Model.CurrentActiveNIC = new NIC("lo", null, true, true);
+            Model.TCPDownloadBandwidth = Model.UDPDownloadBandwidth = Model.TCPUploadBandwidth = Model.UDPUploadBandwidth = null;
+            // Left from an earlier run.
+            Model.PingTests.Add(new PingResult("stale.example", "", new Ping[0]));
+            Model.Concerns.Add(new Analysis.Concern(Analysis.Severity.Notice, "stale"));
+
+            using (var view = new View())
+            {
+                view.Show();
+                var controller = new Controller(view);
+                // Next from the applications check shows the test page and starts the full test on it.
+                typeof(Controller).GetField("currentPageNumber", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, 4);
+                Assert.Equal("Compiling results...", CheckTests.WaitForOtherPage(view, controller.Next));
+                // Compiling and sending follow by themselves; they end before the window closes.
+                CheckTests.WaitForOtherPage(view, () => { });
+                CheckTests.WaitForOtherPage(view, () => { });
+            }
+
+            Assert.NotEqual("Auto select", Model.TestingServer.Name);
+            Assert.All(new[] { Model.TCPDownloadBandwidth, Model.UDPDownloadBandwidth, Model.TCPUploadBandwidth, Model.UDPUploadBandwidth }, x => Assert.True(x.WasSuccessful));
+            Assert.Equal(new[] { "127.0.0.1", "localhost" }, Model.PingTests.Select(x => x.Host));
+            Assert.Equal(new[] { "127.0.0.1", "localhost" }, Model.TracerouteTests.Select(x => x.Host));
+            Assert.Equal("localhost", Assert.Single(Model.CustomPingTests).Host);
+            Assert.Equal("localhost", Assert.Single(Model.CustomTracerouteTests).Host);
+            Assert.DoesNotContain(Model.Concerns, x => x.Message == "stale");
+        }
+
+        [Fact]
+        public void TestModeGoesOnFromOfflinePageButNotFromIperfError()
+        {
+            Model.TestMode = true;
+            try
+            {
+                using (var view = new View())
+                {
+                    view.Show();
+                    var controller = new Controller(view);
+                    var next = Find<Button>(view, "next");
+                    controller.DisplayErrorPage(Globals.ErrorCode.Offline);
+                    Assert.True(next.Visible && next.Enabled);
+                    controller.DisplayErrorPage(Globals.ErrorCode.IPerfError, "unable to connect to server");
+                    Assert.False(next.Visible);
+                }
+            }
+            finally
+            {
+                Model.TestMode = false;
             }
         }
     }

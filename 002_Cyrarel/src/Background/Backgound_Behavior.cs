@@ -43,6 +43,9 @@ namespace Cyrarel.Background
         void DoTest(object sender, DoWorkEventArgs e)
         {
             Model.TestStart = DateTime.Now;
+            // A new run replaces the results and concerns of any earlier one.
+            foreach (System.Collections.IList results in new System.Collections.IList[] { Model.PingTests, Model.TracerouteTests, Model.PathPingTests, Model.CustomPingTests, Model.CustomTracerouteTests, Model.CustomPathPingTests, Model.Concerns })
+                results.Clear();
 
             // Order matters: analysis reads the first traceroute result, so the terminal tests
             // have to run before it.

@@ -84,9 +84,9 @@ namespace Cyrarel.Diagnostics
                 }
                 else if (Regex.IsMatch(line, @"^\s*\d+"))
                 {
-                    // Each timing is taken as a single digit before " ms", so the host name is
-                    // whatever follows the last timing or "*".
-                    var latencies = Regex.Matches(line, @"<?\d ms|\*").OfType<Match>().ToArray();
+                    // Each timing is the number before " ms" or a "*", and the host name is
+                    // whatever follows the last of them.
+                    var latencies = Regex.Matches(line, @"<?\d+ ms|\*").OfType<Match>().ToArray();
                     var last = latencies.Last();
                     string host2 = line.Substring(last.Index + last.Length).Trim();
 
