@@ -44,8 +44,13 @@ namespace Cyrarel.Background
         {
             Model.TestStart = DateTime.Now;
             // A new run replaces the results and concerns of any earlier one.
-            foreach (System.Collections.IList results in new System.Collections.IList[] { Model.PingTests, Model.TracerouteTests, Model.PathPingTests, Model.CustomPingTests, Model.CustomTracerouteTests, Model.CustomPathPingTests, Model.Concerns })
-                results.Clear();
+            Model.PingTests.Clear();
+            Model.TracerouteTests.Clear();
+            Model.PathPingTests.Clear();
+            Model.CustomPingTests.Clear();
+            Model.CustomTracerouteTests.Clear();
+            Model.CustomPathPingTests.Clear();
+            Model.Concerns.Clear();
 
             // Order matters: analysis reads the first traceroute result, so the terminal tests
             // have to run before it.
