@@ -53,23 +53,31 @@ namespace Cyrarel.Tests
         }
 
         [Fact]
-        public void TracerouteReadsTimesOfAnyLengthAndHostNames()
+        public void PingAndTracerouteReadTimesOfAnyLengthAndUnreachableReplies()
         {
-            // A shell that answers tracert with a route over a real line, put first on PATH.
+            // A shell that answers ping and tracert as over a real line, put first on PATH.
             var folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString()));
             var cmd = Path.Combine(folder.FullName, "cmd");
-            File.WriteAllText(cmd, "#!/bin/sh\ncat <<'EOF'\nTracing route to example.net [93.184.216.34]\nover a maximum of 25 hops:\n\n" +
+            File.WriteAllText(cmd, "#!/bin/sh\nif [ \"$2\" = ping ]; then cat <<'EOF'\nPinging nas.home.example [192.168.1.20] with 32 bytes of data:\n" +
+                "Reply from 192.168.1.5: Destination host unreachable.\nReply from 192.168.1.20: bytes=32 time=12ms TTL=64\nEOF\n" +
+                "else cat <<'EOF'\nTracing route to example.net [93.184.216.34]\nover a maximum of 25 hops:\n\n" +
                 "  1    <1 ms    <1 ms    <1 ms  192.168.1.1\n  2    12 ms    11 ms    13 ms  core1.isp.example [203.0.113.1]\n" +
-                "  3    25 ms     *       27 ms  93.184.216.34\n\nTrace complete.\nEOF\n");
+                "  3    25 ms     *       27 ms  93.184.216.34\n  4  203.0.113.9  reports: Destination host unreachable.\n" +
+                "  5  203.0.113.9  reports: Destination net unreachable.\n\nTrace complete.\nEOF\nfi\n");
             Process.Start("chmod", "+x " + cmd).WaitForExit();
             var path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", folder.FullName + ":" + path);
             try
             {
+                var ping = NetworkTest.Ping("nas.home.example");
+                Assert.Equal(new[] { "Reply from 192.168.1.5: Destination host unreachable.", "12 ms" }, ping.Pings.Select(x => x.FormattedLatency));
+
                 var trace = NetworkTest.Traceroute("example.net");
                 Assert.Equal("93.184.216.34", trace.Destination);
-                Assert.Equal(new[] { "-1,-1,-1 192.168.1.1", "12,11,13 core1.isp.example [203.0.113.1]", "25,,27 93.184.216.34" },
+                Assert.Equal(new[] { "-1,-1,-1 192.168.1.1", "12,11,13 core1.isp.example [203.0.113.1]", "25,,27 93.184.216.34", ",, ", ",, " },
                     trace.Hops.Select(x => string.Join(",", x.Latencies) + " " + x.Host));
+                Assert.Equal(new[] { "203.0.113.9  reports: Destination host unreachable.", "203.0.113.9  reports: Destination net unreachable." },
+                    trace.Hops.Skip(3).Select(x => x.ErrorMessage));
             }
             finally
             {

@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using System.Linq;
 using Cyrarel.Background;
@@ -39,7 +40,7 @@ namespace Cyrarel.Tests
             Model.ContactEmail = "customer@home.example";
             Model.Plan = BroadbandPlans.Plans.First(x => x.DownloadBandwidth != null);
             Model.TCPDownloadBandwidth = Result(IPerf.Protocol.TCP, IPerf.Direction.Download, 90_000_000, 95_500_000);
-            Model.TCPUploadBandwidth = Result(IPerf.Protocol.TCP, IPerf.Direction.Upload, 19_000_000);
+            Model.TCPUploadBandwidth = Result(IPerf.Protocol.TCP, IPerf.Direction.Upload, 400_000);
             Model.UDPDownloadBandwidth = Result(IPerf.Protocol.UDP, IPerf.Direction.Download, 90_000_000);
             Model.UDPUploadBandwidth = Result(IPerf.Protocol.UDP, IPerf.Direction.Upload, 19_000_000);
             Model.RunningBlacklistedProcesses = new List<RunningProcessCollection>();
@@ -54,7 +55,16 @@ namespace Cyrarel.Tests
             Model.CustomPingTests.Clear();
             Model.CustomPingTests.Add(NetworkTest.Ping("localhost", 1));
 
-            Assert.Equal("Your details", RunWorker(controller => new CompileResults(controller)));
+            // On a machine whose culture writes decimals with a comma, the chart script still gets dots.
+            CultureInfo.DefaultThreadCurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                Assert.Equal("Your details", RunWorker(controller => new CompileResults(controller)));
+            }
+            finally
+            {
+                CultureInfo.DefaultThreadCurrentCulture = null;
+            }
 
             var html = File.ReadAllText(Model.FullResultsPath);
             Assert.Equal(Model.FullResultsHTML, html);
@@ -65,6 +75,7 @@ namespace Cyrarel.Tests
             Assert.Contains("pathping output", html);
             Assert.Contains("<h4>Ping to localhost</h4>", html);
             Assert.Contains("drawChart('downloadChart', [90, 95.5], ['1 second', '2 seconds', ], 100, 50);", html);
+            Assert.Contains("drawChart('uploadChart', [0.4], ['1 second', ], 1, 0.5);", html);
         }
 
         [Fact]

@@ -1,7 +1,9 @@
+using System.Configuration;
 using System.Linq;
 using System.Reflection;
 using System.Windows.Forms;
 using Cyrarel;
+using Cyrarel.Configs;
 using Cyrarel.Diagnostics;
 using Cyrarel.Machine;
 using Cyrarel.MVC;
@@ -69,7 +71,21 @@ namespace Cyrarel.Tests
                 var controller = new Controller(view);
                 // Next from the applications check shows the test page and starts the full test on it.
                 typeof(Controller).GetField("currentPageNumber", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(controller, 4);
-                Assert.Equal("Compiling results...", CheckTests.WaitForOtherPage(view, controller.Next));
+                // With no server marked as the default, "Auto select" throws: the failure page shows
+                // the error, and Retry runs the test again once the settings are mended.
+                var servers = (ServersConfigSection)ConfigurationManager.GetSection("ServersSection");
+                var isDefault = servers.Servers.OfType<ServerElement>().Single(x => x.IsDefault).ElementInformation.Properties["isDefault"];
+                isDefault.Value = false;
+                try
+                {
+                    Assert.Equal("Failure", CheckTests.WaitForOtherPage(view, controller.Next));
+                    Assert.Contains("Default server missing from App.config.", Find<TextBox>(view, "details").Text);
+                }
+                finally
+                {
+                    isDefault.Value = true;
+                }
+                Assert.Equal("Compiling results...", CheckTests.WaitForOtherPage(view, controller.Retry));
                 // Compiling and sending follow by themselves; they end before the window closes.
                 CheckTests.WaitForOtherPage(view, () => { });
                 CheckTests.WaitForOtherPage(view, () => { });

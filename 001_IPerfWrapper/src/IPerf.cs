@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Diagnostics;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using System.Text.RegularExpressions;
@@ -68,8 +69,9 @@ namespace IPerfWrapper
 
       if (shouldLimitBandwidth)
       {
-        // Above 200,000,000 the test uses 24 parallel streams instead of the default 10.
-        var connectionAmount = maxDownloadBandwidth > 200_000_000 ? 24 : 10; // Set the amount of connections that we should use based on the maximum bandwidth 
+        // Above 200,000,000 for the direction tested, the test uses 24 parallel streams instead
+        // of the default 10.
+        var connectionAmount = (direction == Direction.Download ? maxDownloadBandwidth : maxUploadBandwidth) > 200_000_000 ? 24 : 10; // Set the amount of connections that we should use based on the maximum bandwidth 
         command = $"-c {serverArgument} -V -p 5001 -P {connectionAmount} -t 20{reverse}";
       }
       else
@@ -154,7 +156,7 @@ namespace IPerfWrapper
           CreateNoWindow = true
         };
 
-        var process = new Process
+        using var process = new Process
         {
           StartInfo = processInfo
         };
@@ -165,7 +167,9 @@ namespace IPerfWrapper
         // output. Any failure to start returns an empty string, which ParseResults reports as
         // unsuccessful.
         var error = process.StandardError.ReadToEndAsync();
-        return process.StandardOutput.ReadToEnd() + error.Result;
+        var output = process.StandardOutput.ReadToEnd() + error.Result;
+        process.WaitForExit();
+        return output;
       }
       catch
       {
@@ -232,7 +236,7 @@ namespace IPerfWrapper
           foreach (var match in tcpMatches)
           {
             // Extract the remainder speed and get the size indicator (K/M/G)
-            value = double.Parse(Regex.Match(match, @"(\d+\.)?\d+(?= .?bits/sec)").Value);
+            value = double.Parse(Regex.Match(match, @"(\d+\.)?\d+(?= .?bits/sec)").Value, CultureInfo.InvariantCulture);
             // The character before "bits/sec" is the unit prefix; a space there means plain
             // bits/sec and leaves the value unscaled. For example, 9.41 Mbits/sec becomes
             // 9,410,000.
@@ -261,7 +265,7 @@ namespace IPerfWrapper
           var udpMatch = udpMatches.Last();
 
           // Extract the remainder speed and get the size indicator (K/M/G)
-          value = double.Parse(Regex.Match(udpMatch, @"(\d+\.)?\d+").Value);
+          value = double.Parse(Regex.Match(udpMatch, @"(\d+\.)?\d+").Value, CultureInfo.InvariantCulture);
           measurementType = Regex.Match(udpMatch, @".(?=bits/sec)").Value;
 
           if (measurementType.Equals("G", StringComparison.InvariantCultureIgnoreCase))
@@ -278,7 +282,7 @@ namespace IPerfWrapper
       // CPU load is read from the first local sender or receiver utilisation figure; iperf3
       // prints none in download (-R) mode, which leaves it null.
       var cpuMatch = Regex.Match(results, @"(?<=CPU Utilization: local/(sender|receiver) )((\d+\.)?\d+)");
-      double? cpuUsage = cpuMatch.Success ? double.Parse(cpuMatch.Value) : (double?)null;
+      double? cpuUsage = cpuMatch.Success ? double.Parse(cpuMatch.Value, CultureInfo.InvariantCulture) : (double?)null;
 
       return new IPerfResult(results, true, command, protocol, direction, server, bandwidths.ToArray(), cpuUsage, "");
     }
@@ -294,7 +298,7 @@ namespace IPerfWrapper
           CreateNoWindow = true
         };
 
-        var process = new Process
+        using var process = new Process
         {
           StartInfo = processInfo
         };
@@ -306,7 +310,10 @@ namespace IPerfWrapper
           Console.WriteLine(process.StandardOutput.ReadLine());
         }
       }
-      catch { }
+      catch (Exception e)
+      {
+        Console.Error.WriteLine(e.Message);
+      }
     }
   }
 }

@@ -1,6 +1,8 @@
 // Stand-in for the WMI classes of System.Management, which Mono implements without any working
 // query. It answers the five WQL classes the program asks for from this machine's /proc and /sys,
-// with each value boxed in the type WMI gives it.
+// with each value boxed in the type WMI gives it. Nothing here holds a handle, so Dispose has
+// nothing to release.
+using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
@@ -9,7 +11,7 @@ using System.Text.RegularExpressions;
 
 namespace System.Management
 {
-    public class ManagementObject
+    public class ManagementObject : IDisposable
     {
         private readonly Dictionary<string, object> properties;
 
@@ -19,9 +21,25 @@ namespace System.Management
         }
 
         public object this[string propertyName] => properties.TryGetValue(propertyName, out var value) ? value : null;
+
+        public void Dispose() { }
     }
 
-    public class ManagementObjectSearcher
+    public class ManagementObjectCollection : IEnumerable, IDisposable
+    {
+        private readonly IEnumerable<ManagementObject> objects;
+
+        internal ManagementObjectCollection(IEnumerable<ManagementObject> objects)
+        {
+            this.objects = objects;
+        }
+
+        public IEnumerator GetEnumerator() => objects.GetEnumerator();
+
+        public void Dispose() { }
+    }
+
+    public class ManagementObjectSearcher : IDisposable
     {
         private readonly string className;
 
@@ -33,7 +51,11 @@ namespace System.Management
             className = queryString.Trim().Split(' ').Last();
         }
 
-        public IEnumerable<ManagementObject> Get()
+        public ManagementObjectCollection Get() => new ManagementObjectCollection(Query());
+
+        public void Dispose() { }
+
+        private IEnumerable<ManagementObject> Query()
         {
             switch (className.ToLowerInvariant())
             {

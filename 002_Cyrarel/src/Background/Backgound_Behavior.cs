@@ -15,15 +15,16 @@ namespace Cyrarel.Background
 {
     /// <summary>
     /// Runs the bandwidth, ping/route and analysis steps on a worker thread, then either advances
-    /// or shows the iPerf error page; any failed step stops the later ones.
+    /// or shows the iPerf error page, or the failure page when a step throws; any failed step
+    /// stops the later ones.
     /// </summary>
     class FullConnectionTest : BackgroundWorker
     {
         readonly Controller controller;
         readonly TestRunningPage page;
         /// <summary>
-        /// Starts true so that only a failed iPerf step sends the user to the error page; terminal
-        /// and analysis steps always return true.
+        /// Starts true so that only a failed iPerf step sends the user to the iPerf error page;
+        /// terminal and analysis steps always return true.
         /// </summary>
         bool iPerfWasSuccessful = true;
         string errorMessage = "";
@@ -71,9 +72,9 @@ namespace Cyrarel.Background
 
         void TestCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            // Only an iPerf failure is reported here; an exception thrown in DoTest leaves this
-            // flag true and still advances.
-            if (iPerfWasSuccessful)
+            // An iPerf failure shows the iPerf error page, and an exception thrown in DoTest the
+            // failure page with it.
+            if (iPerfWasSuccessful && e.Error == null)
             {
                 controller.Next();
                 return;
@@ -81,6 +82,12 @@ namespace Cyrarel.Background
 
             // Clears the bar before the error page so a retry starts counting steps from zero.
             page.ResetProgressBar();
+            if (e.Error != null)
+            {
+                controller.DisplayErrorPage(ErrorCode.GeneralFailure, e.Error.Message, e.Error);
+                return;
+            }
+
             StringBuilder x = new StringBuilder();
             x.AppendLine("The bandwidth test failed because of the following error:");
             x.AppendLine();
@@ -361,6 +368,11 @@ namespace Cyrarel.Background
 
         void TestCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                controller.DisplayErrorPage(ErrorCode.GeneralFailure, e.Error.Message, e.Error);
+                return;
+            }
             if (!isOnline){
                 controller.DisplayErrorPage(ErrorCode.Offline);
                 return;
@@ -398,6 +410,11 @@ namespace Cyrarel.Background
 
         void TestCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
+            if (e.Error != null)
+            {
+                controller.DisplayErrorPage(ErrorCode.GeneralFailure, e.Error.Message, e.Error);
+                return;
+            }
             if (nicTooSlow)
             {
                 controller.DisplayErrorPage(ErrorCode.NICTooSlow);

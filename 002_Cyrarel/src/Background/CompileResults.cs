@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
+using System.Globalization;
 using System.Linq;
 using System.Text;
 using Cyrarel.Diagnostics;
@@ -122,10 +123,9 @@ namespace Cyrarel.Background
 
                 // Download chart
                 double[] downloadBandwidths = tcpDownload.Bandwidths.Select(x => ConvertToMbps(x)).ToArray();
-                // Values are joined with the current culture's number format, so a culture with a
-                // comma decimal separator would split each value into two array entries in the
-                // chart script.
-                string downloadBandwidthsAxis = String.Join(", ", downloadBandwidths);
+                // Values are written with a dot decimal separator whatever the culture, as the chart
+                // script reads them.
+                string downloadBandwidthsAxis = String.Join(", ", downloadBandwidths.Select(x => x.ToString(CultureInfo.InvariantCulture)));
                 // The first label is singular, so the loop starts at 2; labels are emitted even
                 // when there are no samples, giving one more label than values. Every label, the
                 // last included, ends with a comma, so the template must accept a trailing comma
@@ -141,11 +141,11 @@ namespace Cyrarel.Background
                 int maxDownloadValue = GetMaxYValue(downloadBandwidths);
                 template.Replace("{{downloadMax}}", maxDownloadValue.ToString());
                 double downloadStepSize = this.GetYAxisStepSize(maxDownloadValue);
-                template.Replace("{{downloadStepSize}}", downloadStepSize.ToString());
+                template.Replace("{{downloadStepSize}}", downloadStepSize.ToString(CultureInfo.InvariantCulture));
 
                 // Upload chart
                 double[] uploadBandwidths = tcpUpload.Bandwidths.Select(x => ConvertToMbps(x)).ToArray();
-                string uploadBandwidthsAxis = String.Join(", ", uploadBandwidths);
+                string uploadBandwidthsAxis = String.Join(", ", uploadBandwidths.Select(x => x.ToString(CultureInfo.InvariantCulture)));
                 string uploadXAxisLabels = "'1 second', ";
                 for (var i = 2; i <= tcpUpload.Bandwidths.Length; i++)
                 {
@@ -157,7 +157,7 @@ namespace Cyrarel.Background
                 int maxUploadValue = GetMaxYValue(uploadBandwidths);
                 template.Replace("{{uploadMax}}", maxUploadValue.ToString());
                 double uploadStepSize = this.GetYAxisStepSize(maxUploadValue);
-                template.Replace("{{uploadStepSize}}", uploadStepSize.ToString());
+                template.Replace("{{uploadStepSize}}", uploadStepSize.ToString(CultureInfo.InvariantCulture));
 
                 // Running Processes
                 var listOfRunningProcesses = SystemInfo.GetRunningProcesses();

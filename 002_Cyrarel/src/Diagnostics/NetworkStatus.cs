@@ -13,8 +13,8 @@ namespace Cyrarel.Diagnostics
             {
                 // Returns true on the first Wi-Fi or wireless adapter whose NetConnectionStatus is
                 // 2.
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_NetworkAdapter");
-                var moc = searcher.Get();
+                using ManagementObjectSearcher searcher = new ManagementObjectSearcher("select * from Win32_NetworkAdapter");
+                using var moc = searcher.Get();
                 foreach (ManagementObject mo in moc)
                 {
                     // Adapters without a connection name or status throw on the cast or on
@@ -30,6 +30,7 @@ namespace Cyrarel.Diagnostics
                         }
                     }
                     catch { }
+                    finally { mo.Dispose(); }
                 }
                 return false;
             }

@@ -41,14 +41,15 @@ namespace Cyrarel.Diagnostics
                     // reports a 0% success rate.
                     break;
                 }
-                else if (line.StartsWith("Reply from"))
+                else if (line.StartsWith("Reply from") && line.Contains("time"))
                 {
                     // Keeps "<" as a minus sign, so "time<1ms" is stored as -1; Hop and Ping
-                    // render it back as "<1".
+                    // render it back as "<1". A reply without a time, such as "Reply from X:
+                    // Destination host unreachable.", is a failed ping below.
                     float time = float.Parse(Regex.Match(line, @"(?<=time)[=<]\d+").Value.Replace("=", "").Replace("<", "-"));
                     pings.Add(new Ping(time));
                 }
-                else if (Regex.IsMatch(line, "Destination host unreachable|Request timed out|General failure|Unknown host"))
+                else if (Regex.IsMatch(line, @"Destination \w+ unreachable|Request timed out|General failure|Unknown host"))
                     pings.Add(new Ping(null, line));
             }
 
@@ -74,12 +75,12 @@ namespace Cyrarel.Diagnostics
                     errorMessage = line;
                     break;
                 }
-                else if (Regex.IsMatch(line, "Destination host unreachable|Request timed out|General failure|Unknown host"))
+                else if (Regex.IsMatch(line, @"Destination \w+ unreachable|Request timed out|General failure|Unknown host"))
                 {
-                    // Failed hops hold three null latencies, with the text after the last "*" kept
-                    // as the error message.
-                    var lastPing = Regex.Matches(line, @"\*").OfType<Match>().Last();
-                    string info = line.Substring(lastPing.Index + 1).Trim();
+                    // Failed hops hold three null latencies, with the text after the last "*", or
+                    // after the hop number when there is no "*", kept as the error message.
+                    var lastPing = Regex.Matches(line, @"^\s*\d*|\*").OfType<Match>().Last();
+                    string info = line.Substring(lastPing.Index + lastPing.Length).Trim();
                     hops.Add(new Hop(String.Empty, new float?[3], info));
                 }
                 else if (Regex.IsMatch(line, @"^\s*\d+"))

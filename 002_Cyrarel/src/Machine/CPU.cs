@@ -6,30 +6,30 @@ namespace Cyrarel.Machine
     {
         public string Name { get; }
 
-        public uint MaxClockSpeed { get; }
+        public ulong MaxClockSpeed { get; }
 
         public string FormattedMaxClockSpeed
         {
             get
             {
-                // Units step by factors of 1024, tested from largest down, so the first unit
-                // giving a value of at least 1 wins; 3,221,225,472 gives "3 GHz". Results are
+                // Units step by factors of 1000, tested from largest down, so the first unit
+                // giving a value of at least 1 wins; 3,000,000,000 gives "3 GHz". Results are
                 // rounded to two decimals and use the current culture's decimal separator.
-                if (MaxClockSpeed / Math.Pow(1024, 3) >= 1)
+                if (MaxClockSpeed / Math.Pow(1000, 3) >= 1)
                 {
-                    return Math.Round(MaxClockSpeed / Math.Pow(1024, 3), 2).ToString() + " GHz";
+                    return Math.Round(MaxClockSpeed / Math.Pow(1000, 3), 2).ToString() + " GHz";
                 }
-                else if (MaxClockSpeed / Math.Pow(1024, 2) >= 1)
+                else if (MaxClockSpeed / Math.Pow(1000, 2) >= 1)
                 {
-                    return Math.Round((MaxClockSpeed / Math.Pow(1024, 2)), 2).ToString() + " MHz";
+                    return Math.Round((MaxClockSpeed / Math.Pow(1000, 2)), 2).ToString() + " MHz";
                 }
-                else if (((float)MaxClockSpeed) / 1024 >= 1)
+                else if (((float)MaxClockSpeed) / 1000 >= 1)
                 {
-                    return Math.Round(((float)MaxClockSpeed) / 1024, 2).ToString() + " KHz";
+                    return Math.Round(((float)MaxClockSpeed) / 1000, 2).ToString() + " KHz";
                 }
                 else
                 {
-                    // Values below 1024 are printed unrounded as whole hertz.
+                    // Values below 1000 are printed unrounded as whole hertz.
                     return MaxClockSpeed.ToString() + " Hz";
                 }
             }
@@ -37,7 +37,7 @@ namespace Cyrarel.Machine
 
         public uint NumberOfCores { get; }
 
-        public CPU(string name, uint maxClockSpeed, uint numberOfCores)
+        public CPU(string name, ulong maxClockSpeed, uint numberOfCores)
         {
             Name = name;
             MaxClockSpeed = maxClockSpeed;

@@ -79,11 +79,12 @@ namespace Cyrarel.Machine
             get
             {
                 var list = new List<NIC>();
-                var searcher = new ManagementObjectSearcher("select * from Win32_NetworkAdapter");
+                using var searcher = new ManagementObjectSearcher("select * from Win32_NetworkAdapter");
+                using var adapters = searcher.Get();
 
                 // Adapters whose Speed, NetEnabled or PhysicalAdapter is null fail the cast and
                 // are skipped, so disconnected or virtual adapters without a speed are left out.
-                foreach (ManagementObject mo in searcher.Get())
+                foreach (ManagementObject mo in adapters)
                 {
                     try
                     {
@@ -186,7 +187,7 @@ namespace Cyrarel.Machine
             get
             {
                 string processorName = "";
-                uint processorSpeed = 0;
+                ulong processorSpeed = 0;
                 uint processorCores = 0;
 
                 var searcher = new ManagementObjectSearcher("select * from Win32_Processor");
@@ -196,9 +197,8 @@ namespace Cyrarel.Machine
                     try
                     {
                         processorName = (string)mo["Name"];
-                        // MaxClockSpeed is in MHz, scaled to Hz; uint tops out near 4.29 GHz, so
-                        // faster values would wrap.
-                        processorSpeed = ((uint)mo["MaxClockSpeed"]) * (uint)1000000;
+                        // MaxClockSpeed is in MHz, scaled to Hz in a ulong, which holds any clock.
+                        processorSpeed = ((uint)mo["MaxClockSpeed"]) * (ulong)1000000;
                         processorCores = (uint)mo["NumberOfCores"];
                     }
                     catch { }
@@ -229,9 +229,10 @@ namespace Cyrarel.Machine
         public static RunningProcess[] GetRunningProcesses()
         {
             var list = new List<RunningProcess>();
-            var searcher = new ManagementObjectSearcher("select * from Win32_Process");
+            using var searcher = new ManagementObjectSearcher("select * from Win32_Process");
+            using var processes = searcher.Get();
 
-            foreach (ManagementObject mo in searcher.Get())
+            foreach (ManagementObject mo in processes)
             {
                 try
                 {
@@ -241,6 +242,7 @@ namespace Cyrarel.Machine
                     list.Add(new RunningProcess(processId, name, workingSetSize));
                 }
                 catch { }
+                finally { mo.Dispose(); }
             }
 
             return list.ToArray();
@@ -282,7 +284,7 @@ namespace Cyrarel.Machine
                 {
                     // The downloaded list is preferred; any download or parse failure falls back
                     // to the embedded resource.
-                    var xDocument = XDocument.Parse(wc.DownloadString("http://blacklist.example/app/processblacklist.xml"));
+                    var xDocument = XDocument.Parse(wc.DownloadString("https://blacklist.example/app/processblacklist.xml"));
                     var processes = xDocument.Descendants("process");
 
                     foreach (var process in processes)

@@ -33,7 +33,7 @@ namespace Cyrarel.Machine
                     CreateNoWindow = true
                 };
 
-                var process = new Process()
+                using var process = new Process()
                 {
                     StartInfo = info
                 };
