@@ -3,9 +3,9 @@
 # stand-ins and services of services.sh.
 set -euo pipefail
 cd "$(dirname "$0")"
-dotnet build 002_Cyrarel/Cyrarel.csproj -v q -nologo
+dotnet build Cyrarel/Cyrarel.csproj -v q -nologo
 . ./services.sh
-cd 002_Cyrarel/bin/Debug/net48
+cd Cyrarel/bin/Debug/net48
 # The program runs iperf3.exe from the folder it is started in.
 ln -sf "$(command -v iperf3)" iperf3.exe
 xvfb=(); [ -n "${DISPLAY:-}" ] || xvfb=(xvfb-run -a)
