@@ -273,12 +273,12 @@ namespace Cyrarel.Background
 
             foreach (var val in values)
             {
-                int tmp;
+                int ceiling;
                 // Values of 10 or more round up to the next multiple of 10, always leaving
                 // headroom: 23.4 gives floor(3.34)*10 = 30, and exactly 20 gives 30, not 20.
                 if (val/10 >= 1)
                 {
-                    tmp = (int) (Math.Floor((val + 10)/10)*10);
+                    ceiling = (int) (Math.Floor((val + 10)/10)*10);
                 }
                 else
                 {
@@ -286,19 +286,19 @@ namespace Cyrarel.Background
                     // gives 1. An empty array leaves the maximum at 0.
                     if (val >= 5)
                     {
-                        tmp = 10;
+                        ceiling = 10;
                     }
                     else if (val >= 1)
                     {
-                        tmp = 5;
+                        ceiling = 5;
                     }
                     else
                     {
-                        tmp = 1;
+                        ceiling = 1;
                     }
                 }
 
-                if (tmp > max) max = tmp;
+                if (ceiling > max) max = ceiling;
             }
             return max;
         }
@@ -464,7 +464,7 @@ namespace Cyrarel.Background
 
         private string GenerateTracerouteHTML(List<TracerouteResult> tracerouteResults)
         {
-            StringBuilder pingBuilder = new StringBuilder();
+            StringBuilder tracerouteBuilder = new StringBuilder();
 
             foreach (var result in tracerouteResults)
             {
@@ -473,83 +473,83 @@ namespace Cyrarel.Background
                 // defaults to 1.
                 var maxColumns = result.Hops.FirstOrDefault()?.Latencies.Length ?? 1;
 
-                pingBuilder.AppendLine("<h4>Traceroute to " + Html(result.Host) + "</h4>");
-                pingBuilder.AppendLine("<div class=\"tab\">");
-                pingBuilder.AppendLine("<table class=\"ping\" cellpadding=\"5\">");
-                pingBuilder.AppendLine("    <th>");
-                pingBuilder.AppendLine(String.Format("        <td class=\"header\" colspan=\"{0}\">Latencies</td>", maxColumns));
-                pingBuilder.AppendLine("        <td class=\"header\">Average</td>");
-                pingBuilder.AppendLine("        <td class=\"header\">Destination</td>");
-                pingBuilder.AppendLine("    </th>");
+                tracerouteBuilder.AppendLine("<h4>Traceroute to " + Html(result.Host) + "</h4>");
+                tracerouteBuilder.AppendLine("<div class=\"tab\">");
+                tracerouteBuilder.AppendLine("<table class=\"ping\" cellpadding=\"5\">");
+                tracerouteBuilder.AppendLine("    <th>");
+                tracerouteBuilder.AppendLine(String.Format("        <td class=\"header\" colspan=\"{0}\">Latencies</td>", maxColumns));
+                tracerouteBuilder.AppendLine("        <td class=\"header\">Average</td>");
+                tracerouteBuilder.AppendLine("        <td class=\"header\">Destination</td>");
+                tracerouteBuilder.AppendLine("    </th>");
 
                 int row = 1;
                 foreach (var hop in result.Hops)
                 {
-                    pingBuilder.AppendLine("    <tr>");
-                    pingBuilder.AppendLine(String.Format("        <td class=\"header\">{0}</td>", row++));
+                    tracerouteBuilder.AppendLine("    <tr>");
+                    tracerouteBuilder.AppendLine(String.Format("        <td class=\"header\">{0}</td>", row++));
 
                     foreach (var latency in hop.FormattedLatencies)
                     {
-                        pingBuilder.AppendLine("        <td>" + latency + "</td>");
+                        tracerouteBuilder.AppendLine("        <td>" + latency + "</td>");
                     }
 
-                    pingBuilder.AppendLine("        <td>" + hop.FormattedAverageLatency + "</td>");
+                    tracerouteBuilder.AppendLine("        <td>" + hop.FormattedAverageLatency + "</td>");
 
                     // Successful hops show the responding host; failed hops show the error text in
                     // the same column.
                     var value = (hop.WasSuccessful ? hop.Host : hop.ErrorMessage);
-                    pingBuilder.AppendLine("        <td>" + Html(value) + "</td>");
-                    pingBuilder.AppendLine("    </tr>");
+                    tracerouteBuilder.AppendLine("        <td>" + Html(value) + "</td>");
+                    tracerouteBuilder.AppendLine("    </tr>");
                 }
-                pingBuilder.AppendLine("</table>");
+                tracerouteBuilder.AppendLine("</table>");
 
                 var color = result.Failed ? "red" : "green";
                 var not = result.Failed ? "un" : "";
 
-                pingBuilder.AppendLine("<p style=\"color:" + color + ";\"><strong>Traceroute " + not +"successful</strong></p>");
+                tracerouteBuilder.AppendLine("<p style=\"color:" + color + ";\"><strong>Traceroute " + not +"successful</strong></p>");
 
-                pingBuilder.AppendLine("<table>");
-                pingBuilder.AppendLine("    <tr>");
-                pingBuilder.AppendLine(String.Format("        <td class=\"header\">Maximum number of hops:</td>"));
-                pingBuilder.AppendLine(String.Format("        <td>{0}</td>", result.MaxNumberOfHops));
-                pingBuilder.AppendLine("    </tr>");
-                pingBuilder.AppendLine("    <tr>");
-                pingBuilder.AppendLine("        <td class=\"header\">Number of hops to destination:</td>");
+                tracerouteBuilder.AppendLine("<table>");
+                tracerouteBuilder.AppendLine("    <tr>");
+                tracerouteBuilder.AppendLine(String.Format("        <td class=\"header\">Maximum number of hops:</td>"));
+                tracerouteBuilder.AppendLine(String.Format("        <td>{0}</td>", result.MaxNumberOfHops));
+                tracerouteBuilder.AppendLine("    </tr>");
+                tracerouteBuilder.AppendLine("    <tr>");
+                tracerouteBuilder.AppendLine("        <td class=\"header\">Number of hops to destination:</td>");
 
                 // A failed traceroute shows infinity rather than the number of hops it reached,
                 // because those hops never got to the destination.
-                var hopsToDestation = result.Failed ? "∞" : result.Hops.Length.ToString();
-                pingBuilder.AppendLine("        <td>" + hopsToDestation + "</td>");
-                pingBuilder.AppendLine("    </tr>");
+                var hopsToDestination = result.Failed ? "∞" : result.Hops.Length.ToString();
+                tracerouteBuilder.AppendLine("        <td>" + hopsToDestination + "</td>");
+                tracerouteBuilder.AppendLine("    </tr>");
 
                 if (result.Failed)
                 {
-                    pingBuilder.AppendLine("    <tr>");
-                    pingBuilder.AppendLine("        <td class=\"header\">Error message:</td>");
-                    pingBuilder.AppendLine("        <td>" + Html(result.ErrorMessage) + "</td>");
-                    pingBuilder.AppendLine("    </tr>");
+                    tracerouteBuilder.AppendLine("    <tr>");
+                    tracerouteBuilder.AppendLine("        <td class=\"header\">Error message:</td>");
+                    tracerouteBuilder.AppendLine("        <td>" + Html(result.ErrorMessage) + "</td>");
+                    tracerouteBuilder.AppendLine("    </tr>");
                 }
 
-                pingBuilder.AppendLine("</table>");
-                pingBuilder.AppendLine("</div>");
+                tracerouteBuilder.AppendLine("</table>");
+                tracerouteBuilder.AppendLine("</div>");
             }
 
-            return pingBuilder.ToString();
+            return tracerouteBuilder.ToString();
         }
 
         private string GeneratePathPingHTML(List<Net.PathPingResult> pathPingResults)
         {
-            StringBuilder pathPingBuiler = new StringBuilder();
+            StringBuilder pathPingBuilder = new StringBuilder();
 
             foreach (var result in pathPingResults)
             {
-                pathPingBuiler.AppendLine("<h4>Pathping to " + Html(result.Host) + "</h4>");
-                pathPingBuiler.AppendLine("<div class=\"tab\">");
-                pathPingBuiler.AppendLine("<pre class=\"mono\">" + Html(result.Value) + "</pre>");
-                pathPingBuiler.AppendLine("</div>");
+                pathPingBuilder.AppendLine("<h4>Pathping to " + Html(result.Host) + "</h4>");
+                pathPingBuilder.AppendLine("<div class=\"tab\">");
+                pathPingBuilder.AppendLine("<pre class=\"mono\">" + Html(result.Value) + "</pre>");
+                pathPingBuilder.AppendLine("</div>");
             }
 
-            return pathPingBuiler.ToString();
+            return pathPingBuilder.ToString();
         }
 
         private string GenerateCustomServersHTML()

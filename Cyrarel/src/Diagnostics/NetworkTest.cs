@@ -89,19 +89,19 @@ namespace Cyrarel.Diagnostics
                     // whatever follows the last of them.
                     var latencies = Regex.Matches(line, @"<?\d+ ms|\*").OfType<Match>().ToArray();
                     var last = latencies.Last();
-                    string host2 = line.Substring(last.Index + last.Length).Trim();
+                    string hopHost = line.Substring(last.Index + last.Length).Trim();
 
                     List<float?> latencyValues = new List<float?>();
                     foreach (var latency in latencies)
                     {
-                        string l = Regex.Match(latency.Value, @"<?\d+").Value.Replace("<", "-");
-                        if (l != String.Empty)
-                            latencyValues.Add(float.Parse(l));
+                        string latencyText = Regex.Match(latency.Value, @"<?\d+").Value.Replace("<", "-");
+                        if (latencyText != String.Empty)
+                            latencyValues.Add(float.Parse(latencyText));
                         else
                             latencyValues.Add(null);
                     }
 
-                    hops.Add(new Hop(host2, latencyValues.ToArray()));
+                    hops.Add(new Hop(hopHost, latencyValues.ToArray()));
                 }
             }
 

@@ -25,8 +25,8 @@ namespace Cyrarel.Servers
                 {
                    new Server{ Name = "Auto select", Url = null }
                 };
-                var srvs = ConfigurationManager.GetSection("ServersSection") as ServersConfigSection;
-                serverList.AddRange(srvs.Servers.OfType<ServerElement>().Select(x => new Server { Name = x.Name, Url = x.Url }));
+                var serversConfig = ConfigurationManager.GetSection("ServersSection") as ServersConfigSection;
+                serverList.AddRange(serversConfig.Servers.OfType<ServerElement>().Select(x => new Server { Name = x.Name, Url = x.Url }));
 
                 return serverList.ToArray();
             }

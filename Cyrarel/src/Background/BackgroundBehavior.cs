@@ -88,14 +88,14 @@ namespace Cyrarel.Background
                 return;
             }
 
-            StringBuilder x = new StringBuilder();
-            x.AppendLine("The bandwidth test failed because of the following error:");
-            x.AppendLine();
-            x.AppendLine(errorMessage);
-            x.AppendLine();
-            x.AppendLine("Please try again later. If you continue to see this message, please contact your service provider.");
+            StringBuilder message = new StringBuilder();
+            message.AppendLine("The bandwidth test failed because of the following error:");
+            message.AppendLine();
+            message.AppendLine(errorMessage);
+            message.AppendLine();
+            message.AppendLine("Please try again later. If you continue to see this message, please contact your service provider.");
 
-            controller.DisplayErrorPage(ErrorCode.IPerfError, x.ToString());
+            controller.DisplayErrorPage(ErrorCode.IPerfError, message.ToString());
         }
 
         bool TryDoIPerfTests()
@@ -318,11 +318,11 @@ namespace Cyrarel.Background
                 // Any exception, including network and HTTP status failures, is turned into a
                 // message instead of crashing the worker.
                 sendFailed = true;
-                StringBuilder x = new StringBuilder();
-                x.AppendLine("Could not send results because of the following error:");
-                x.AppendLine();
-                x.AppendLine(ex.Message);
-                errorMessage = x.ToString();
+                StringBuilder message = new StringBuilder();
+                message.AppendLine("Could not send results because of the following error:");
+                message.AppendLine();
+                message.AppendLine(ex.Message);
+                errorMessage = message.ToString();
             }
         }
 
