@@ -20,7 +20,7 @@ namespace Cyrarel
 		public static class Model
 		{
 			//VM
-			public static int ProgressBarMaximum { get; set; } = 12;
+			public static int ProgressBarMaximum { get; set; } = Globals.PROGRESSBAR_MAXIMUM;
 			/// <summary>
 			/// Starts true, so the app treats diagnostics as running from launch until something
 			/// clears it.

@@ -55,7 +55,6 @@ namespace IPerfWrapper
 
     private IPerfResult TestTCPBandwidth(string server, Direction direction)
     {
-      string results;
       string command;
 
       // Limits apply only when both maxima are set; if only one is given, both TCP and UDP run
@@ -79,9 +78,7 @@ namespace IPerfWrapper
         command = $"-c {serverArgument} -V -p 5001 -P 10 -t 20{reverse}";
       }
 
-      results = RunBandwidthTest(command);
-
-      return ParseResults("iperf3 " + command, Protocol.TCP, direction, server, results);
+      return ParseResults("iperf3 " + command, Protocol.TCP, direction, server, RunBandwidthTest(command));
     }
 
     private IPerfResult TestUDPBandwidth(string server, Direction direction, double? bandwidth)
@@ -89,7 +86,6 @@ namespace IPerfWrapper
       if (bandwidth == null)
         throw new ArgumentException("Bandwidth cannot be null");
 
-      string results;
       string command;
 
       var shouldLimitBandwidth = maxDownloadBandwidth != null && maxUploadBandwidth != null;
@@ -111,9 +107,7 @@ namespace IPerfWrapper
         command = $"-c {serverArgument} -V -p 5001 -u -b {limitedBandwidth}{reverse}";
       }
 
-      results = RunBandwidthTest(command);
-
-      return ParseResults("iperf3 " + command, Protocol.UDP, direction, server, results);
+      return ParseResults("iperf3 " + command, Protocol.UDP, direction, server, RunBandwidthTest(command));
     }
 
     private static string QuoteArgument(string value)
@@ -282,7 +276,7 @@ namespace IPerfWrapper
       // CPU load is read from the first local sender or receiver utilisation figure; iperf3
       // prints none in download (-R) mode, which leaves it null.
       var cpuMatch = Regex.Match(results, @"(?<=CPU Utilization: local/(sender|receiver) )((\d+\.)?\d+)");
-      double? cpuUsage = cpuMatch.Success ? double.Parse(cpuMatch.Value, CultureInfo.InvariantCulture) : (double?)null;
+      double? cpuUsage = cpuMatch.Success ? double.Parse(cpuMatch.Value, CultureInfo.InvariantCulture) : null;
 
       return new IPerfResult(results, true, command, protocol, direction, server, bandwidths.ToArray(), cpuUsage, "");
     }

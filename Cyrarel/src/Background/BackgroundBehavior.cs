@@ -128,7 +128,7 @@ namespace Cyrarel.Background
             // UDP is driven at the measured TCP rate, e.g. a 50,000,000 average makes the UDP
             // target 50,000,000 in the same unit, so UDP loss and jitter are measured near the
             // real line rate.
-            double targetUDPDownloadBandwidth = (double)downloadTCPResult.AverageBandwidth;
+            double targetUDPDownloadBandwidth = downloadTCPResult.AverageBandwidth;
             if (iperf.TryTestBandwidth(out IPerfWrapper.IPerfResult downloadUDPResult, Model.TestingServer.Url, IPerfWrapper.IPerf.Protocol.UDP, IPerfWrapper.IPerf.Direction.Download, 3, 10000, targetUDPDownloadBandwidth))
             {
                 Model.UDPDownloadBandwidth = downloadUDPResult;
@@ -157,7 +157,7 @@ namespace Cyrarel.Background
 
             // Same rule as the download leg: the upload UDP target is the average TCP upload
             // result.
-            double targetUDPUploadBandwidth = (double)uploadTCPResult.AverageBandwidth;
+            double targetUDPUploadBandwidth = uploadTCPResult.AverageBandwidth;
             if (iperf.TryTestBandwidth(out IPerfWrapper.IPerfResult uploadUDPResult, Model.TestingServer.Url, IPerfWrapper.IPerf.Protocol.UDP, IPerfWrapper.IPerf.Direction.Upload, 3, 10000, targetUDPUploadBandwidth))
             {
                 Model.UDPUploadBandwidth = uploadUDPResult;
@@ -264,8 +264,7 @@ namespace Cyrarel.Background
         {
             // Resolved from the current directory, not the executable's folder, so iperf3.exe must
             // sit in whatever directory the process was started from.
-            string localPath = Directory.GetCurrentDirectory();
-            return Path.Combine(localPath, "iperf3.exe");
+            return Path.Combine(Directory.GetCurrentDirectory(), "iperf3.exe");
         }
     }
 

@@ -61,7 +61,7 @@ namespace Cyrarel.Background
                 template.Replace("{{plan}}", plan.Name);
                 template.Replace("{{os}}", SystemInfo.OperatingSystem);
                 template.Replace("{{cpuName}}", processor.Name);
-                template.Replace("{{cpuNumOfCores}}", SystemInfo.Processor.NumberOfCores.ToString());
+                template.Replace("{{cpuNumOfCores}}", processor.NumberOfCores.ToString());
                 template.Replace("{{totalPhysicalRAM}}", SystemInfo.Memory.FormattedTotalPhysicalMemory);
                 template.Replace("{{freePhysicalRAM}}", SystemInfo.Memory.FormattedFreePhysicalMemory);
                 template.Replace("{{totalVirtualRAM}}", SystemInfo.Memory.FormattedTotalVirtualMemory);
@@ -216,7 +216,7 @@ namespace Cyrarel.Background
                 // The timestamp down to the second keeps repeated runs for the same ticket from
                 // overwriting each other. The ticket number is inserted as it stands, so
                 // characters invalid in a file name make file creation throw.
-                string resultsFileName = String.Concat("Results_", Model.TicketNumber, "_", System.DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"), ".html");
+                string resultsFileName = String.Concat("Results_", Model.TicketNumber, "_", DateTime.Now.ToString("yyyy-MM-dd_HH-mm-ss"), ".html");
 
                 Model.FullResultsPath = System.IO.Path.Combine(resultsFilePath, resultsFileName);
 

@@ -55,7 +55,7 @@ namespace Cyrarel.Diagnostics
             // connectivity.
             if (result.Hops.Length == 0)
             {
-                concerns.Add(new Concern(Severity.Fatal, $"The traceroute has failed. This indicates that your computer has lost Internet connectivity during the test."));
+                concerns.Add(new Concern(Severity.Fatal, "The traceroute has failed. This indicates that your computer has lost Internet connectivity during the test."));
                 return true;
             }
 

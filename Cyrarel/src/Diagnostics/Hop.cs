@@ -31,7 +31,7 @@ namespace Cyrarel.Diagnostics
                 int num = latencies.Count();
                 if (num == 0)
                     return null;
-                return Math.Round((float)total / num, 2);
+                return Math.Round(total / num, 2);
             }
         }
         public string FormattedAverageLatency

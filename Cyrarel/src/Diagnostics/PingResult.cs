@@ -50,7 +50,7 @@ namespace Cyrarel.Diagnostics
                 if (NumberOfSuccessfulPings == 0)
                     return 0;
 
-                return ((double)NumberOfSuccessfulPings / (double)NumberOfPings) * 100;
+                return (double)NumberOfSuccessfulPings / NumberOfPings * 100;
             }
         }
         public string FormattedSuccessRate

@@ -168,9 +168,9 @@ namespace Cyrarel.Machine
                     {
                         // Win32_OperatingSystem reports these in kilobytes, so they are scaled to
                         // bytes: 8,000,000 KB becomes 8,192,000,000 bytes.
-                        FreePhysicalMemory = ((ulong)mo["FreePhysicalMemory"]) * (ulong)1024;
-                        TotalVirtualMemory = ((ulong)mo["TotalVirtualMemorySize"]) * (ulong)1024;
-                        FreeVirtualMemory = ((ulong)mo["FreeVirtualMemory"]) * (ulong)1024;
+                        FreePhysicalMemory = (ulong)mo["FreePhysicalMemory"] * 1024;
+                        TotalVirtualMemory = (ulong)mo["TotalVirtualMemorySize"] * 1024;
+                        FreeVirtualMemory = (ulong)mo["FreeVirtualMemory"] * 1024;
                     }
                     catch { }
                 }
@@ -198,7 +198,7 @@ namespace Cyrarel.Machine
                     {
                         processorName = (string)mo["Name"];
                         // MaxClockSpeed is in MHz, scaled to Hz in a ulong, which holds any clock.
-                        processorSpeed = ((uint)mo["MaxClockSpeed"]) * (ulong)1000000;
+                        processorSpeed = (uint)mo["MaxClockSpeed"] * 1000000UL;
                         processorCores = (uint)mo["NumberOfCores"];
                     }
                     catch { }

@@ -59,7 +59,7 @@ namespace Cyrarel.Machine
                 var safeName = (processName ?? "").Replace("\"", "").Replace("%", "");
                 Terminal.RunCommand("taskkill /IM \"" + safeName + "\" /F");
             }
-            catch (TargetInvocationException e)
+            catch (TargetInvocationException)
             {}
         }
     }
