@@ -99,8 +99,8 @@ namespace Cyrarel
 
 				// The fonts are created once for the whole process and shared by every form, so
 				// callers must not dispose them.
-				HeaderFont = new Font("Microsoft Sans", 12.5F, FontStyle.Bold, GraphicsUnit.Point);
-				DefaultFont = new Font("Microsoft Sans", 8.5F, FontStyle.Regular, GraphicsUnit.Point);
+				HeaderFont = new Font("Microsoft Sans Serif", 12.5F, FontStyle.Bold, GraphicsUnit.Point);
+				DefaultFont = new Font("Microsoft Sans Serif", 8.5F, FontStyle.Regular, GraphicsUnit.Point);
 				// The product version comes from the running assembly's file, so it follows the
 				// file's version resource rather than the assembly version.
 				Version = FileVersionInfo.GetVersionInfo(Assembly.GetExecutingAssembly().Location).ProductVersion;
